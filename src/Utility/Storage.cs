@@ -1,0 +1,14 @@
+using UnityEngine;
+using LitJson;
+
+namespace SelvoVik
+{
+	class Storage
+	{
+		public bool installed;
+
+		public Storage() {
+			installed = false;
+		}
+	}
+}
