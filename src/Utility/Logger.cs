@@ -12,21 +12,21 @@ namespace SelvoVik
 
 		internal static void Release(string msg) 
 		{
-			if(level >= LOGGER_LEVEL.DEBUG_LEVEL_RELEASE) {
+			if(level >= LOGGER_LEVEL.RELEASE) {
 				LoggerMessage(msg);
 			}
 		}
 
 		internal static void Info(string msg) 
 		{
-			if(level >= LOGGER_LEVEL.DEBUG_LEVEL_1) {
+			if(level >= LOGGER_LEVEL.INFO) {
 				LoggerMessage(msg);
 			}
 		}
 
 		internal static void Debug(string msg) 
 		{
-			if(level >= LOGGER_LEVEL.DEBUG_LEVEL_2) {
+			if(level >= LOGGER_LEVEL.DEBUG) {
 				LoggerMessage(msg);
 			}
 		}

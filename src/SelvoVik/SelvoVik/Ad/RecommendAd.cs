@@ -21,6 +21,7 @@ namespace SelvoVik
 		internal FetchDataRecommend cacheFetchDataRecommend;
 
 		internal List<Texture2D> iconTextures = new List<Texture2D>(); 
+		internal Dictionary<string, Texture2D> assetImages = new Dictionary<string, Texture2D>();
 
 		public static RecommendAd Instance { get; private set; }
 
@@ -40,6 +41,7 @@ namespace SelvoVik
 			recStyle.wordWrap = true;
 			float x = standardResX;
 			float y = standardResY;
+			adRect = new Rect(0, 0, x, y);
 		}
 
 		public override void FixedUpdate ()
@@ -180,8 +182,28 @@ namespace SelvoVik
 
 		internal override void ShowAds()
 		{
+			if (assetImages.Count == 0) StartCoroutine(AssignAssetImages());
 			Impression();
 			StartCoroutine(AddAdImage ());
+		}
+
+		internal IEnumerator AssignAssetImages()
+		{
+			foreach (var asset in Constants.ASSETS) {
+				var path = Application.persistentDataPath + "/" + asset.Value.filename;
+				if (asset.Key.StartsWith("RECOMMEND_") && File.Exists(path)) {
+					var www = new WWW("file://" + path);
+					yield return www;
+					assetImages[asset.Key] = www.texture;
+				}
+			}
+		}
+
+		Texture2D AssetImage(string key)
+		{
+			Texture2D image;
+			assetImages.TryGetValue(key, out image);
+			return image;
 		}
 
 		internal override IEnumerator AddAdImage ()
@@ -214,10 +236,34 @@ namespace SelvoVik
 
 		void OnGUI()
 		{
-			if (iconTextures.Count != appCount) return;
+			if (!isAdShown || fetchDataRecommend == null || iconTextures.Count != appCount) return;
 			
 			GUI.matrix = guiMatrix;
 			GUI.depth = 0; 
+
+			string orientation = Device.GetOrientation().ToUpper();
+			GUI.DrawTexture(adRect, AssetImage("RECOMMEND_MASK_FILE_" + (Device.IsTall() ? "TALL_" : "NORMAL_") + orientation));
+			GUI.DrawTexture(new Rect(0, 0, adRect.width, 44), AssetImage("RECOMMEND_HEADER_" + orientation));
+			if (GUI.Button(new Rect(5, 7, 30, 30), AssetImage("RECOMMEND_HEADER_BACK_BUTTON"), new GUIStyle())) {
+				Hide();
+				Event.current.Use();
+				return;
+			}
+
+			for (int i = 0; i < appCount; i++) {
+				var app = fetchDataRecommend.apps[i];
+				float top = 50 + i * 60;
+				GUI.DrawTexture(new Rect(10, top, 50, 50), iconTextures[i]);
+				GUI.Label(new Rect(70, top, adRect.width - 160, 20), app.name, recStyle);
+				GUI.Label(new Rect(70, top + 20, adRect.width - 160, 30), app.description, recStyle);
+				if (GUI.Button(new Rect(adRect.width - 80, top + 10, 70, 30), AssetImage("RECOMMEND_INSTALL_BUTTON"), new GUIStyle())) {
+					Client.Click(Session.sessionId, fetchDataRecommend.from_campaign_id, 
+						app.campaign_creative_id, 
+						fetchDataRecommend.campaign_target_id, ClickCallback, false);
+					Application.OpenURL(app.market_url);
+					Event.current.Use();
+				}
+			}
 		}
 	}
 }

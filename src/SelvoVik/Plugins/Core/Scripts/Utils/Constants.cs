@@ -4,7 +4,8 @@ namespace SelvoVik
 {
     internal static class Constants
     {
-        internal static string productionUrl = "https://api.adservice.example";
+        internal static string productionUrl = System.Environment.GetEnvironmentVariable("SELVOVIK_API_URL") ?? "https://api.adservice.example";
+        internal static string cdnUrl = System.Environment.GetEnvironmentVariable("SELVOVIK_CDN_URL") ?? "https://cdn.adservice.example";
         internal static string sessionURL = productionUrl + "/v1/sessions";
         internal static string fetchURL = productionUrl + "/v1/ads/fetch";
         internal static string installUrl = productionUrl + "/v1/apps/install";
@@ -33,15 +34,15 @@ namespace SelvoVik
 
         internal static Dictionary<string, AssetSettings> ASSETS = new Dictionary<string, AssetSettings>()
         {
-            {"FULLPAGE_CLOSE_BUTTON", new AssetSettings("https://cdn.adservice.example/parts/close.png", "close.png")},
-            {"RECOMMEND_HEADER_PORTRAIT", new AssetSettings("https://cdn.adservice.example/parts/header_portrait.png", "header_portrait.png")},
-            {"RECOMMEND_HEADER_LANDSCAPE", new AssetSettings("https://cdn.adservice.example/parts/header_landscape.png", "header_landscape.png")},
-            {"RECOMMEND_HEADER_BACK_BUTTON", new AssetSettings("https://cdn.adservice.example/parts/back.png", "back.png")},
-            {"RECOMMEND_INSTALL_BUTTON", new AssetSettings("https://cdn.adservice.example/parts/install.png", "install.png")},
-            {"RECOMMEND_MASK_FILE_NORMAL_PORTRAIT", new AssetSettings("https://cdn.adservice.example/parts/recommend_mask_portrait.png", "recommend_mask_portrait.png")},
-            {"RECOMMEND_MASK_FILE_NORMAL_LANDSCAPE", new AssetSettings("https://cdn.adservice.example/parts/recommend_mask_landscape.png", "recommend_mask_landscape.png")},
-            {"RECOMMEND_MASK_FILE_TALL_PORTRAIT", new AssetSettings("https://cdn.adservice.example/parts/recommend_mask_tall_portrait.png", "recommend_mask_tall_portrait.png")},
-            {"RECOMMEND_MASK_FILE_TALL_LANDSCAPE", new AssetSettings("https://cdn.adservice.example/parts/recommend_mask_tall_landscape.png", "recommend_mask_tall_landscape.png")}
+            {"FULLPAGE_CLOSE_BUTTON", new AssetSettings(cdnUrl + "/parts/close.png", "close.png")},
+            {"RECOMMEND_HEADER_PORTRAIT", new AssetSettings(cdnUrl + "/parts/header_portrait.png", "header_portrait.png")},
+            {"RECOMMEND_HEADER_LANDSCAPE", new AssetSettings(cdnUrl + "/parts/header_landscape.png", "header_landscape.png")},
+            {"RECOMMEND_HEADER_BACK_BUTTON", new AssetSettings(cdnUrl + "/parts/back.png", "back.png")},
+            {"RECOMMEND_INSTALL_BUTTON", new AssetSettings(cdnUrl + "/parts/install.png", "install.png")},
+            {"RECOMMEND_MASK_FILE_NORMAL_PORTRAIT", new AssetSettings(cdnUrl + "/parts/recommend_mask_portrait.png", "recommend_mask_portrait.png")},
+            {"RECOMMEND_MASK_FILE_NORMAL_LANDSCAPE", new AssetSettings(cdnUrl + "/parts/recommend_mask_landscape.png", "recommend_mask_landscape.png")},
+            {"RECOMMEND_MASK_FILE_TALL_PORTRAIT", new AssetSettings(cdnUrl + "/parts/recommend_mask_tall_portrait.png", "recommend_mask_tall_portrait.png")},
+            {"RECOMMEND_MASK_FILE_TALL_LANDSCAPE", new AssetSettings(cdnUrl + "/parts/recommend_mask_tall_landscape.png", "recommend_mask_tall_landscape.png")}
         };
 
         internal static Dictionary<string, float> TIME = new Dictionary<string, float>
