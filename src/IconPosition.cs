@@ -2,8 +2,6 @@ using UnityEngine;
 
 namespace SelvoVik 
 {
-	// Configuration and Settings
-
 	/// <summary>
 	/// Icon position.
 	/// </summary>
