@@ -61,7 +61,7 @@ namespace SelvoVik
 				cacheFetchDataIcon = null;
 				return;
 			}
-			if (!IsCacheFileName(Convert.ToString(cacheFetchDataIcon.campaign_creative_id))) {
+			if (!IsCacheFileName(cacheFetchDataIcon.campaign_creative_id)) {
 				Debug.LogWarning(adTypeStr+": Invalid creative id");
 				cacheFetchDataIcon = null;
 				return;
@@ -148,7 +148,7 @@ namespace SelvoVik
 			{					
 				if(isReadyToDownload) {
 					isReadyToDownload = false;
-					CacheDownload(new VoidTypeCallback(ShowAds));
+					CacheDownload(ShowAds);
 				} 
 				else 
 				{
@@ -178,7 +178,7 @@ namespace SelvoVik
 		internal override IEnumerator AddAdImage ()
 		{
 			string path = tempPath+fetchDataIcon.campaign_creative_id;
-			if(IsCacheFileName(Convert.ToString(fetchDataIcon.campaign_creative_id)) && File.Exists(path))
+			if(IsCacheFileName(fetchDataIcon.campaign_creative_id) && File.Exists(path))
 			{ 
 				var www = new WWW("file://"+path);
 				yield return www;

@@ -61,7 +61,7 @@ namespace SelvoVik
 		
 		internal static bool IsTall()
 		{
-			return (((double) Screen.height / (double) Screen.width) > 1.5);
+			return (double)Screen.height / Screen.width > 1.5;
 		}
 		
 		internal static bool IsTrackable()

@@ -81,7 +81,7 @@ namespace SelvoVik
 				return;
 			}
 			for (int i = 0; i < cacheFetchDataRecommend.apps.Count; i++) {
-				if (!IsCacheFileName(System.Convert.ToString(cacheFetchDataRecommend.apps[i].campaign_creative_id))) {
+				if (!IsCacheFileName(cacheFetchDataRecommend.apps[i].campaign_creative_id)) {
 					Debug.LogWarning(adTypeStr+": Invalid creative id");
 					cacheFetchDataRecommend = null;
 					return;
@@ -107,7 +107,7 @@ namespace SelvoVik
 				MonoClient.Instance.AsyncDownload (
 					cacheFetchDataRecommend.apps[i].image_url, 
 					cacheFetchDataRecommend.apps[i].campaign_creative_id, 
-					new VoidTypeCallback(RecommendCacheDownloadSuccess),
+					RecommendCacheDownloadSuccess,
 					tempPath);
 			}
 		}
@@ -147,7 +147,7 @@ namespace SelvoVik
 			{					
 				if(isReadyToDownload) {
 					isReadyToDownload = false;
-					RecommendCacheDownload(new VoidTypeCallback(ShowAds));
+					RecommendCacheDownload(ShowAds);
 				} 
 				else 
 				{
@@ -212,7 +212,7 @@ namespace SelvoVik
 			string path = "";
 			for (int i = 0; i < appCount; i++) {
 				path = tempPath + fetchDataRecommend.apps [i].campaign_creative_id;
-				if (IsCacheFileName(System.Convert.ToString(fetchDataRecommend.apps [i].campaign_creative_id)) && File.Exists(path)) {
+				if (IsCacheFileName(fetchDataRecommend.apps [i].campaign_creative_id) && File.Exists(path)) {
 					var www = new WWW("file://"+path);
 					yield return www;
 					iconTextures.Add (www.texture);

@@ -40,7 +40,7 @@ namespace SelvoVik
             req.Method = method;
             req.Timeout = 5000;
 
-            ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAllCertifications);
+            ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
 
             try
             {

@@ -122,7 +122,7 @@ namespace SelvoVik
         {
             SetStandardResolution();
             adTypeStr = adType.ToString();
-            guiMatrix = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3((float)Screen.width / standardResX, (float)Screen.height / standardResY, 1));
+            guiMatrix = Matrix4x4.TRS(new Vector3(0, 0, 0), Quaternion.identity, new Vector3(Screen.width / standardResX, Screen.height / standardResY, 1));
             tempPath = Application.temporaryCachePath + "/";
 
             if (MonoClient.Instance == null) {
@@ -135,7 +135,7 @@ namespace SelvoVik
             float ratio;
             if (Device.GetOrientation() == "portrait")
             {
-                ratio = (float)Screen.height / (float)Screen.width;
+                ratio = (float)Screen.height / Screen.width;
                 if (ratio > 1.7)
                 {
                     standardResX = 320f;
@@ -169,7 +169,7 @@ namespace SelvoVik
             }
             else
             {
-                ratio = (float)Screen.width / (float)Screen.height;
+                ratio = (float)Screen.width / Screen.height;
                 if (ratio > 1.7)
                 {
                     standardResX = 568f;
