@@ -63,8 +63,7 @@ namespace SelvoVik
 			
 			if (File.Exists(tmpCloseBtnPath))
 			{
-				var tmpLocalFileLocation = "file://" + tmpCloseBtnPath;
-				var tmpFetchWWW = new WWW(tmpLocalFileLocation);
+				var tmpFetchWWW = new WWW("file://" + tmpCloseBtnPath);
 				
 				yield return tmpFetchWWW;
 				

@@ -45,9 +45,7 @@ namespace SelvoVik
 
 		internal override void FetchCallback(HttpWebResponse response)
 		{
-			Stream receiveStream = response.GetResponseStream();
-			StreamReader readStream = new StreamReader(receiveStream);
-			string jsonRes = readStream.ReadToEnd();
+			string jsonRes = new StreamReader(response.GetResponseStream()).ReadToEnd();
 			Debug.Log("Response from server"+ jsonRes);
 			cacheFetchDataIcon = JsonMapper.ToObject<FetchDataIcon>(jsonRes);
 			response.Close();

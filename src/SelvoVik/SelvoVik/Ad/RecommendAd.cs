@@ -39,9 +39,7 @@ namespace SelvoVik
 			base.Start();
 
 			recStyle.wordWrap = true;
-			float x = standardResX;
-			float y = standardResY;
-			adRect = new Rect(0, 0, x, y);
+			adRect = new Rect(0, 0, standardResX, standardResY);
 		}
 
 		public override void FixedUpdate ()
@@ -66,9 +64,7 @@ namespace SelvoVik
 
 		internal override void FetchCallback(HttpWebResponse response)
 		{
-			Stream receiveStream = response.GetResponseStream();
-			StreamReader readStream = new StreamReader(receiveStream);
-			string jsonRes = readStream.ReadToEnd();
+			string jsonRes = new StreamReader(response.GetResponseStream()).ReadToEnd();
 			Debug.Log("Response from server"+ jsonRes);
 			cacheFetchDataRecommend = JsonMapper.ToObject<FetchDataRecommend>(jsonRes);
 			response.Close();

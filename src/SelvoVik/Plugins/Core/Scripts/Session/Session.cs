@@ -25,10 +25,7 @@ namespace SelvoVik
 
         private static void StartSessionCallback(HttpWebResponse response)
         {
-            Stream getResponseStream = response.GetResponseStream();
-            StreamReader reader = new StreamReader(getResponseStream);
-
-            string responseStr = reader.ReadToEnd();
+            string responseStr = new StreamReader(response.GetResponseStream()).ReadToEnd();
             currentSession = JsonMapper.ToObject<SessionObj>(responseStr);
             sessionId = currentSession.session_id;
             supportedOrientationType = currentSession.supported_orientation_type;

@@ -221,9 +221,7 @@ namespace SelvoVik
 
         internal virtual void FetchCallback(HttpWebResponse response)
         {
-            Stream getResponseStream = response.GetResponseStream();
-            StreamReader reader = new StreamReader(getResponseStream);
-            string responseStr = reader.ReadToEnd();
+            string responseStr = new StreamReader(response.GetResponseStream()).ReadToEnd();
             Debug.Log("Response from server" + responseStr);
             cacheFetchData = JsonMapper.ToObject<FetchData>(responseStr);
             response.Close();
@@ -256,8 +254,7 @@ namespace SelvoVik
             }
             Debug.Log("Download Image URL" + imageUrl);
 
-            var monoClient = MonoClient.Instance;
-            monoClient.AsyncDownload(imageUrl, cacheFetchData.campaign_creative_id, callback, tempPath);
+            MonoClient.Instance.AsyncDownload(imageUrl, cacheFetchData.campaign_creative_id, callback, tempPath);
         }
 
         public virtual void FixedUpdate()
