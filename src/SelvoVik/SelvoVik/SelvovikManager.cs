@@ -63,13 +63,13 @@ namespace SelvoVik {
 			DownloadRequest(Constants.ASSETS["RECOMMEND_MASK_FILE_TALL_LANDSCAPE"]);
 		}
 
-		internal void DownloadRequest(AssetSettings assetsHash)
+		internal void DownloadRequest(AssetSettings asset)
 		{
 			var path = Application.persistentDataPath + "/";
-			if(!File.Exists(path+assetsHash.filename))
+			if(!File.Exists(path+asset.filename))
 			{
-				MonoClient.Instance.AsyncDownload(assetsHash.url, 
-					assetsHash.filename, null, path);
+				MonoClient.Instance.AsyncDownload(asset.url, 
+					asset.filename, null, path);
 			}
 		}
 
